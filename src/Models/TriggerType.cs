@@ -1,0 +1,8 @@
+namespace HistcopySettings.Models;
+
+internal enum TriggerType
+{
+    Daily,
+    Weekly,
+    Monthly,
+}
