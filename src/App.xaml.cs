@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace HistcopySettings
+{
+    public partial class App : Application
+    {
+    }
+}
