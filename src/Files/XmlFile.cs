@@ -99,11 +99,11 @@ internal static class XmlFile
 
         var exclusionsElement = new XElement("Exclusions");
 
-        foreach (var group in exclusions.Select(exclusion => new { value = exclusion, pattern = exclusion.Trim() }).Where(d => d.value.Length > 0).OrderBy(d => d.value))
+        foreach (var group in exclusions.Select(exclusion => new { value = exclusion, pattern = exclusion.Trim() }).Where(d => d.pattern.Length > 0).OrderBy(d => d.pattern))
         {
             var exclusionElement = new XElement("Exclusion");
 
-            exclusionElement.Add(new XAttribute("Pattern", group.value));
+            exclusionElement.Add(new XAttribute("Pattern", group.pattern));
             exclusionsElement.Add(exclusionElement);
         }
 
