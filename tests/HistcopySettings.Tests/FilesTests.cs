@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Xml.Linq;
 using HistcopySettings.Files;
@@ -97,7 +98,7 @@ public class FilesTests
             var trigger = Assert.IsType<WeeklyTrigger>(Assert.Single(CreateDefinition(110000 + date.Id * 100, DateTime.Today).Triggers));
             Assert.Equal(2, trigger.WeeksInterval);
             Assert.Equal((DaysOfTheWeek)(1 << (int)trigger.StartBoundary.DayOfWeek), trigger.DaysOfWeek);
-            Assert.StartsWith(trigger.StartBoundary.ToString("M/d（"), date.Text);
+            Assert.StartsWith(trigger.StartBoundary.ToString("M/d（", CultureInfo.InvariantCulture), date.Text);
             Assert.InRange(trigger.StartBoundary, DateTime.Today, DateTime.Today.AddDays(13));
         }
     }
