@@ -27,17 +27,17 @@ internal static class TaskItem
 
         if (task.ScheduleId != null)
         {
-            var id1 = task.ScheduleId / 10000;
+            var intervalId = task.ScheduleId / 10000;
 
-            if (Interval.Array.FirstOrDefault(x => x.Id == id1) is { } interval)
+            if (Interval.Array.FirstOrDefault(x => x.Id == intervalId) is { } interval)
             {
-                int? id2 = task.ScheduleId / 100 % 100, id3 = task.ScheduleId % 100;
-                var dateOffset = interval.DateOffsets.FirstOrDefault(x => x.Id == id2);
-                var timeOffset = interval.TimeOffsets.FirstOrDefault(x => x.Id == id3);
+                int? dateOffsetId = task.ScheduleId / 100 % 100, timeOffsetId = task.ScheduleId % 100;
+                var dateOffset = interval.DateOffsets.FirstOrDefault(x => x.Id == dateOffsetId);
+                var timeOffset = interval.TimeOffsets.FirstOrDefault(x => x.Id == timeOffsetId);
 
                 if (dateOffset != null && timeOffset != null)
                 {
-                    var startBoundary = today.AddMinutes((double)timeOffset.Value);
+                    var startBoundary = today.AddMinutes(timeOffset.Value);
 
                     if (interval.Type == TriggerType.Daily)
                     {
@@ -53,20 +53,20 @@ internal static class TaskItem
                     }
                     else if (interval.Type == TriggerType.Weekly)
                     {
-                        var days = (DaysOfTheWeek)(short)(1 << (dateOffset.Value % 7));
+                        var days = (DaysOfTheWeek)(1 << (dateOffset.Value % 7));
                         short weeksInterval = 1;
 
                         if (interval.Value == 0)
                         {
-                            days |= (DaysOfTheWeek)(short)(1 << ((dateOffset.Value + 3) % 7));
+                            days |= (DaysOfTheWeek)(1 << ((dateOffset.Value + 3) % 7));
                         }
                         else if (interval.Value == 2)
                         {
                             weeksInterval = 2;
 
-                            var i = 14 - (int)((long)(today - new DateTime(1, 1, 7)).TotalDays % 14);
+                            var start = 14 - (int)(today - new DateTime(1, 1, 7)).TotalDays % 14;
 
-                            startBoundary = startBoundary.AddDays((i + dateOffset.Value) % 14);
+                            startBoundary = startBoundary.AddDays((start + dateOffset.Value) % 14);
                         }
 
                         taskDefinition.Triggers.Add(new WeeklyTrigger(days, weeksInterval) { StartBoundary = startBoundary });
