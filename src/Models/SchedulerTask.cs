@@ -165,9 +165,9 @@ namespace HistcopySettings.Models
             _operations.CollectionChanged += Operations_CollectionChanged;
             // Items in the collection at construction get hooked here. Items added later are
             // hooked in Operations_CollectionChanged.
-            foreach (var e in _operations)
-                if (!e.IsRegistered(this))
-                    e.PropertyChanged += (s, e) => RefreshText();
+            foreach (var operation in _operations)
+                if (!operation.IsRegistered(this))
+                    operation.PropertyChanged += (s, e) => RefreshText();
             RefreshText();
         }
 
