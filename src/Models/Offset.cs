@@ -45,8 +45,7 @@ namespace HistcopySettings.Models
                 var rowValue = row * rowStep;
 
                 var texts = Enumerable.Range(0, columnCount)
-                    .Select(columnIndex => new { columnIndex, value = rowValue + columnIndex * step })
-                    .Select(d => formatValue(d.value));
+                    .Select(columnIndex => formatValue(rowValue + columnIndex * step));
                 // Keeps the first three values, then "…", then the last two. With fewer than six
                 // columns, some values are listed twice.
                 if (isOmitted)
@@ -72,7 +71,7 @@ namespace HistcopySettings.Models
             // Day 1/1/7 is the reference point. start is in 1..rowCount, so (start+i)%rowCount
             // covers each offset 0..rowCount-1 exactly once. Every date falls between today and
             // rowCount-1 days later.
-            var start = rowCount - (int)((long)(baseDate - new DateTime(1, 1, 7)).TotalDays % rowCount);
+            var start = rowCount - (int)(baseDate - new DateTime(1, 1, 7)).TotalDays % rowCount;
             for (var i = 0; i < rowCount; i++)
             {
                 var date = baseDate.AddDays((start + i) % rowCount);
