@@ -61,7 +61,7 @@ namespace HistcopySettings.Models
 
         /// <summary>
         /// 起点日からrowCount-1日後までを
-        /// 月曜日=0, 火曜日=1, ..., 日曜日=rowCount-1に分類したリストを作る
+        /// 日曜日=0, 月曜日=1, ..., 土曜日=6（隔週では2週目の土曜日=13）に分類したリストを作る
         /// </summary>
         public static Offset[] NewDates(int rowCount, Func<DateTime, string> format)
         {
