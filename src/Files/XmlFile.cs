@@ -20,7 +20,7 @@ internal static class XmlFile
         foreach (var element in root.Elements("Tasks").Elements("Task"))
         {
             var name = GetString(element, "Name");
-            var id = GetNullableInt(element, "ScheduleId");
+            var scheduleId = GetNullableInt(element, "ScheduleId");
             var isBeginWait = GetBool(element, "IsBeginWait");
             var beginMessage = GetString(element, "BeginMessage");
             var isEndWait = GetBool(element, "IsEndWait");
@@ -41,7 +41,7 @@ internal static class XmlFile
                 }
             }
 
-            yield return new SchedulerTask(name, id, isBeginWait, beginMessage, isEndWait, endMessage, operations);
+            yield return new SchedulerTask(name, scheduleId, isBeginWait, beginMessage, isEndWait, endMessage, operations);
         }
     }
 
@@ -99,11 +99,11 @@ internal static class XmlFile
 
         var exclusionsElement = new XElement("Exclusions");
 
-        foreach (var group in exclusions.Select(exclusion => new { value = exclusion, pattern = exclusion.Trim() }).Where(d => d.pattern.Length > 0).OrderBy(d => d.pattern))
+        foreach (var pattern in exclusions.Select(exclusion => exclusion.Trim()).Where(trimmed => trimmed.Length > 0).OrderBy(trimmed => trimmed))
         {
             var exclusionElement = new XElement("Exclusion");
 
-            exclusionElement.Add(new XAttribute("Pattern", group.pattern));
+            exclusionElement.Add(new XAttribute("Pattern", pattern));
             exclusionsElement.Add(exclusionElement);
         }
 
